@@ -1,0 +1,11 @@
+using GalaSoft.MvvmLight;
+
+namespace DiffAmpCalc.ViewModel
+{
+    public class SessionsViewModel : ViewModelBase
+    {
+        public SessionsViewModel()
+        {
+        }
+    }
+}
