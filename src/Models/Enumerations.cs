@@ -72,6 +72,7 @@ namespace DiffAmpCalc.Models
     }
     /// <summary>
     /// Enumerated type defining common resistor tolerances, T2SF denotes special handling.
+    /// Exact is no series: Rg stays as typed.
     /// </summary>
     public enum ToleranceType
     {
@@ -79,6 +80,7 @@ namespace DiffAmpCalc.Models
         E192,
         E96,
         E48,
-        E24
+        E24,
+        Exact
     }
 }

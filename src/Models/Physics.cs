@@ -1,4 +1,3 @@
-using DiffAmpCalc.Properties;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
@@ -68,7 +67,7 @@ namespace DiffAmpCalc.Models
                 _toleranceChanged = (_tolerance != value);
                 _tolerance = value;
                 StepSize = GetStepSize();
-                RgScrollVisibility = (value == ToleranceType.T1) ? "Hidden" : "Visible";
+                RgScrollVisibility = (value == ToleranceType.Exact) ? "Hidden" : "Visible";
                 Recalculate("Tolerance");
             }
         }
@@ -76,7 +75,7 @@ namespace DiffAmpCalc.Models
         private void UpdateRgScrollProperties(ToleranceType t)
         {
             RgScrollTag = GetScrollTag(MidRG);
-            if (t != ToleranceType.T1)
+            if (t != ToleranceType.Exact)
             {
                 // Passing true snaps Rg to the nearer of the two neighbouring series values, not
                 // always to the lower one.
@@ -334,7 +333,7 @@ namespace DiffAmpCalc.Models
                     InternalGains = GetGainSelectorValues(dictInternalGains, "Gains", ',');
                 }
                 ComputeSourceSettings(TriggerElement);
-                if (Tolerance != ToleranceType.T1)
+                if (Tolerance != ToleranceType.Exact)
                 {
                     ComputeFinalResistance();
                 }
@@ -3140,7 +3139,7 @@ namespace DiffAmpCalc.Models
 
         /// <summary>
         /// Encodes a resistance as StepSize * log10(R) on a scale where each decade adds StepSize.
-        /// Example: with E96, 1 kΩ maps to 288. With T1, this returns the mantissa truncated to an
+        /// Example: with E96, 1 kΩ maps to 288. With Exact, this returns the mantissa truncated to an
         /// integer.
         /// </summary>
         public int GetScrollTag(double resistance)       // Computed to return an integer value
@@ -3151,7 +3150,7 @@ namespace DiffAmpCalc.Models
             //Extract the exponential factor and apply to the tag
             if (tempRes > 0) { tempRes /= Math.Pow(10, tempTag); do { tempTag++; tempRes /= 10.0; } while (!(tempRes < 10.0 && tempRes >= 1.0)); }
 
-            if (Tolerance != ToleranceType.T1)
+            if (Tolerance != ToleranceType.Exact)
             {
                 if (tempRes >= 0.1)
                 {
@@ -3374,8 +3373,8 @@ namespace DiffAmpCalc.Models
 
                 if (UseRgx == false) { Rgx = 0; }
                 // When a tolerance series is active, Rg is snapped to the nearest series value.
-                // The T1 setting keeps the raw value.
-                Rg = (Tolerance != ToleranceType.T1) ? GetScrollValue(_midRG, GetScrollTag(_midRG), true) : _midRG;      //Perform user round off, but only if correction is due
+                // The Exact setting keeps the raw value.
+                Rg = (Tolerance != ToleranceType.Exact) ? GetScrollValue(_midRG, GetScrollTag(_midRG), true) : _midRG;      //Perform user round off, but only if correction is due
                 if (SelectedPart.PartType.Length > 1)  // For the gain options, utilize the Rgx and RgInt values
                 {
                     if (Rgx == 0) { Rg = RgInt; }
@@ -3404,7 +3403,7 @@ namespace DiffAmpCalc.Models
                 Rf = Gain * Rg;
                 _outputRF = Rf;
 
-                if (Tolerance != ToleranceType.T1) { _midRG = GetScrollValue(_midRG, GetScrollTag(_midRG), true); }  //Perform user round off, but only if correction is due
+                if (Tolerance != ToleranceType.Exact) { _midRG = GetScrollValue(_midRG, GetScrollTag(_midRG), true); }  //Perform user round off, but only if correction is due
 
                 if (SelectedPart.PartType.Length > 1) { Rf = Rfx; }
 

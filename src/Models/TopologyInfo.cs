@@ -1,5 +1,3 @@
-using DiffAmpCalc.Globals;
-
 namespace DiffAmpCalc.Models
 {
     /// <summary>

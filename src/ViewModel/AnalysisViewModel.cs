@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DiffAmpCalc.Models;
 
 namespace DiffAmpCalc.ViewModel

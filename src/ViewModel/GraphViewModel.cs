@@ -8,7 +8,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using DiffAmpCalc.Models;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Linq.Expressions;
 using SciChart.Data.Model;
 

@@ -6,7 +6,7 @@ using DiffAmpCalc.Models;
 using DiffAmpCalc.Services;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using System.Windows;
 using System.Printing;

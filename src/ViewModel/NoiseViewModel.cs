@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DiffAmpCalc.Models;
 using DiffAmpCalc.Services;
 using System.Linq.Expressions;

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows.Media;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SciChart.Charting.Visuals;
 using DiffAmpCalc.Models;
 

@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DiffAmpCalc.Models;
 using DiffAmpCalc.Services;
 using GalaSoft.MvvmLight.Ioc;

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using DiffAmpCalc.Models;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DiffAmpCalc.ViewModel;
 using System.Windows.Input;
 using System.Text.RegularExpressions;

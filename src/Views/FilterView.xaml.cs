@@ -1,5 +1,5 @@
 using DiffAmpCalc.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows;
 using System.Windows.Controls;
 
