@@ -184,8 +184,8 @@ namespace DiffAmpCalc.ViewModel
             // Formatting a string with "{0:#,0.0}" leaves it unchanged, so the stored text is
             // passed through as saved.
             AmbientTemperature = (session.ContainsKey("AmbientTemperature") ? string.Format("{0:#,0.0}", session["AmbientTemperature"]) : AmbientTemperature);
-            // Any stored value other than the exact text "True" turns termination resistors off.
-            IncludeTerminationResistors = (session.ContainsKey("IncludeTerminationResistors") ? session["IncludeTerminationResistors"] == "True" : true);
+            // "True" in any casing turns termination resistors on; any other stored value turns them off.
+            IncludeTerminationResistors = (session.ContainsKey("IncludeTerminationResistors") ? session["IncludeTerminationResistors"].ToUpper() == "TRUE" : true);
 
         }
     }
