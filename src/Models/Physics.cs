@@ -67,6 +67,7 @@ namespace DiffAmpCalc.Models
                 _toleranceChanged = (_tolerance != value);
                 _tolerance = value;
                 StepSize = GetStepSize();
+                if (_toleranceChanged) UpdateRgScrollProperties(value);
                 RgScrollVisibility = (value == ToleranceType.Exact) ? "Hidden" : "Visible";
                 Recalculate("Tolerance");
             }
@@ -753,10 +754,9 @@ namespace DiffAmpCalc.Models
                         zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain);
                         if (zrinCheck < 0)
                         {
-                            // This loop only runs while the check is non-negative or the
-                            // resistance is below 2, which contradicts the guarding if. Exceptions
-                            // from RinCheck are ignored.
-                            for (; zrinCheck >= 0 || PositiveSourceRes < 2; zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain))
+                            // Lowers the source resistance while the check is negative and the
+                            // resistance is at least 2. Exceptions from RinCheck are ignored.
+                            for (; zrinCheck < 0 && PositiveSourceRes >= 2; zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain))
                             {
                                 PositiveSourceRes = PositiveSourceRes - 1;
                             }
