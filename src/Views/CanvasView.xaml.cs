@@ -83,11 +83,11 @@ namespace DiffAmpCalc.Views
 
             // alter resistors needed to realize special gains
 
-            if (SpecialPartsGainsSelector.Visibility == Visibility.Visible)
+            // A selection change with no added item (LoadGains replaced) leaves the gain as it is.
+            if (SpecialPartsGainsSelector.Visibility == Visibility.Visible && e.AddedItems.Count > 0)
             {
                 string[] searchGainsList = _physics.InternalGains;
 
-                // Assumes at least one added item; an empty selection change would throw here.
                 string searchItem = e.AddedItems[0].ToString();
                 selectedIndex = getSelectedGainIndex(searchGainsList, searchItem);            
 
