@@ -153,7 +153,8 @@ namespace DiffAmpCalc.ViewModel
             // and deletes.
             _canvas.ProcessSessionAction("Save", "AutoSave", "");
         }
-        // load AutoSave file when Window loads, then delete it
+        // load AutoSave file when Window loads, then delete it; with none, fill every view model
+        // from the defaults
         public void LoadAutoSave()
         {
             if (_sessionService.Exists("AutoSave", ""))
@@ -162,6 +163,10 @@ namespace DiffAmpCalc.ViewModel
                 // The file is deleted once it has been loaded, so one autosave is restored on only
                 // one start.
                 _sessionService.Delete("AutoSave", "");
+            }
+            else
+            {
+                ResetToDefaults();
             }
         }
         // reset session to defaults
