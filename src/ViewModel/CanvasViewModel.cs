@@ -1608,6 +1608,7 @@ namespace DiffAmpCalc.ViewModel
 									ShowGainsSelector = Visibility.Visible;
 
 									SelectedGainIndex = 0;
+									_physics.SpecialPartsSelectedIndex = 0;
 
                                     _physics.TargetGain = Double.Parse(LoadGains[SelectedGainIndex]);
 									break;
@@ -3055,8 +3056,9 @@ namespace DiffAmpCalc.ViewModel
         }
 
         /// <summary>
-        /// Every view model reads the same dictionary. This one is populated last, after the parts,
-        /// boundary, noise and filter view models.
+        /// Every view model reads the same dictionary. This one is populated after the parts,
+        /// boundary and noise view models, and the filter view model last: Physics holds the filter
+        /// corner at the bandwidth of the moment, so it is restored once the gain is.
         /// </summary>
         public void PopulateAllFromSession(Dictionary<string, String> session)
         {
@@ -3067,8 +3069,8 @@ namespace DiffAmpCalc.ViewModel
 			partsViewModel.PopulateFromSession(session);
 			boundaryViewModel.PopulateFromSession(session);
 			noiseViewModel.PopulateFromSession(session);
-			filterViewModel.PopulateFromSession(session);
 			PopulateFromSession(session);
+			filterViewModel.PopulateFromSession(session);
         }
 
         /// <summary>
