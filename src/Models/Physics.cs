@@ -755,10 +755,12 @@ namespace DiffAmpCalc.Models
                         if (zrinCheck < 0)
                         {
                             // Lowers the source resistance while the check is negative and the
-                            // resistance is at least 2. Exceptions from RinCheck are ignored.
+                            // resistance is at least 2. The field is lowered, so each step does
+                            // not start a nested recalculation; this one carries the result.
+                            // Exceptions from RinCheck are ignored.
                             for (; zrinCheck < 0 && PositiveSourceRes >= 2; zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain))
                             {
-                                PositiveSourceRes = PositiveSourceRes - 1;
+                                _positiveSourceRes = _positiveSourceRes - 1;
                             }
                         }
                     }
@@ -2107,7 +2109,9 @@ namespace DiffAmpCalc.Models
                 {
                     double temp1 = 0;
                     temp1 = RinCheck(Rg, 0, 0);
-                    if (temp1 < 0)
+                    // A type "2" part has a fixed input resistance that Rg does not change, so
+                    // there is no Rg lower limit to find.
+                    if (temp1 < 0 && SelectedPart.PartType != "2")
                     {
                         // Rg is stepped up by 0.01 ohm until termination becomes possible. The
                         // resulting Rg is reported as the minimum usable value.
@@ -3614,7 +3618,7 @@ namespace DiffAmpCalc.Models
                                 #region V2Mode
                                 Rs = 5.0 * 1000;
                                 double MAXGAIN = ((2.35 * (150 * RgT / (150 + RgT))) / 35.5);
-                                SourceRTP = Math.Round(1.0 / (1.0 / PositiveSourceRes - 1.0 / Rs), 1);
+                                SourceRTP = Math.Round(1.0 / (1.0 / PositiveSourceRes - 1.0 / (Rs + 0.0000000001)), 1);
                                 // Passing false to GetScrollValue takes the lower series match
                                 // without a nearest-value check.
                                 SourceRTP = GetScrollValue(SourceRTP, GetScrollTag(SourceRTP), false);
@@ -3839,7 +3843,7 @@ namespace DiffAmpCalc.Models
                                 #region V2Mode
                                 Rs = 5.0 * 1000;
                                 double MAXGAIN = ((4.7 * (150 * RgT / (150 + RgT))) / 35.5);
-                                SourceRTP = Math.Round(1.0 / (1.0 / PositiveSourceRes - 1.0 / Rs), 1);
+                                SourceRTP = Math.Round(1.0 / (1.0 / PositiveSourceRes - 1.0 / (Rs + 0.0000000001)), 1);
                                 SourceRTP = GetScrollValue(SourceRTP, GetScrollTag(SourceRTP), false);
 
                                 Rthevenin = 1.0 / (1.0 / SourceRTP + 1.0 / Rs);

@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Threading.Tasks;
 using DiffAmpCalc.Models;
+using GalaSoft.MvvmLight.Messaging;
 using Xunit;
 
 namespace DiffAmpCalc.Tests
@@ -104,6 +106,19 @@ namespace DiffAmpCalc.Tests
             // Below 2 ohms nothing is lowered, and the design returns.
             physics.PositiveSourceRes = 1.5;
             Assert.Equal(1.5, physics.PositiveSourceRes);
+
+            // A high source resistance is lowered within one recalculation.
+            physics.MidRG = 348;
+            var recalculations = 0;
+            Messenger.Default.Register<NotificationMessage<Physics>>(this, m => { if (m.Notification.StartsWith("Recalculate")) recalculations++; });
+            physics.PositiveSourceRes = 10000;
+            Assert.Equal(696, physics.PositiveSourceRes);
+            Assert.Equal(1, recalculations);
+
+            // A type "2" part's input is 5k, so a 10k source comes down to 5k and the design returns.
+            Select("ADA4960");
+            Assert.True(Task.Run(() => physics.PositiveSourceRes = 10000).Wait(10000));
+            Assert.Equal(5000, physics.PositiveSourceRes);
         }
     }
 }
