@@ -835,9 +835,11 @@ namespace DiffAmpCalc.Models
                     switch (OutputLoad)
                     {
                         case OutputLoadType.Differential:
-                            RgT = OutputVRefRLP;
+                            RgT = OutputRDiff;
                             break;
                         case OutputLoadType.GndReferred:
+                            RgT = 2.0 * OutputGroundRLP;
+                            break;
                         case OutputLoadType.VReferred:
                             RgT = 2.0 * OutputVRefRLP;
                             break;
@@ -2497,6 +2499,8 @@ namespace DiffAmpCalc.Models
                             RgT = OutputRDiff;
                             break;
                         case OutputLoadType.GndReferred:
+                            RgT = 2.0 * OutputGroundRLP;
+                            break;
                         case OutputLoadType.VReferred:
                             RgT = 2.0 * OutputVRefRLP;
                             break;
@@ -3393,9 +3397,11 @@ namespace DiffAmpCalc.Models
                     switch (OutputLoad)
                     {
                         case OutputLoadType.Differential:
-                            RgT = OutputVRefRLP;
+                            RgT = OutputRDiff;
                             break;
                         case OutputLoadType.GndReferred:
+                            RgT = 2.0 * OutputGroundRLP;
+                            break;
                         case OutputLoadType.VReferred:
                             RgT = 2.0 * OutputVRefRLP;
                             break;
@@ -3712,7 +3718,7 @@ namespace DiffAmpCalc.Models
                             if (SelectedPart.PartType == "2")
                             {
                                 Rs = 5.0 * 1000;
-                                double MAXGAIN = ((2.35 * (150 * RgT / (150 + RgT))) / 35.5);
+                                double MAXGAIN = ((4.7 * (150 * RgT / (150 + RgT))) / 35.5);
 
                                 if (TriggerElement == "TargetGain")
                                 {

@@ -51,6 +51,18 @@ namespace DiffAmpCalc.Tests
             physics.TargetGain = double.Parse(physics.InternalGains[2]);
             Assert.Equal(400, physics.MidRG);
             Assert.Equal(3, physics.ActualGain, 3);
+
+            // A type "2" part: Rg is solved from the gain and the differential load across 150 ohms.
+            Select("ADA4960");
+            physics.OutputRDiff = 200;
+            physics.OutputLoad = OutputLoadType.Differential;
+            physics.TargetGain = 2;
+            Assert.Equal(64.9, physics.MidRG);
+            // Driven differentially, an Rg of 20 ohms gives 4.7 * 150 / (20 + 35.5).
+            physics.OutputLoad = OutputLoadType.None;
+            physics.Topology = new TopologyInfo(TopologyType.Differential, CouplingType.Direct, false);
+            physics.MidRG = 20;
+            Assert.Equal(12.7, physics.TargetGain, 2);
         }
 
         [Fact]
