@@ -3043,8 +3043,8 @@ namespace DiffAmpCalc.Models
 
                         double freq = FilterSignalFrequency;
 
-                        double Filter23dB2N = FilterEnabled ? -10 * FilterPoles * Math.Log(1.0 + 2.0 * freq / Filter3dBFrequency * (2.0 * freq / Filter3dBFrequency)) : 0;
-                        double Filter23dB3N = FilterEnabled ? -10 * FilterPoles * Math.Log(1.0 + 3.0 * freq / Filter3dBFrequency * (3.0 * freq / Filter3dBFrequency)) : 0;
+                        double Filter23dB2N = FilterEnabled ? -10 * FilterPoles * Math.Log10(1.0 + 2.0 * freq / Filter3dBFrequency * (2.0 * freq / Filter3dBFrequency)) : 0;
+                        double Filter23dB3N = FilterEnabled ? -10 * FilterPoles * Math.Log10(1.0 + 3.0 * freq / Filter3dBFrequency * (3.0 * freq / Filter3dBFrequency)) : 0;
                         double HD2N = Filter23dB2N - A2 - 20.0 * Math.Log(1.0 / (1.0 + Math.Pow(freq / B2, (M2 / 20.0)))) / Math.Log(10.0);
                         double HD3N = Filter23dB3N - A3 - 20.0 * Math.Log(1.0 / (1.0 + Math.Pow(freq / B3, (M3 / 20.0)))) / Math.Log(10.0);
 
@@ -3060,7 +3060,7 @@ namespace DiffAmpCalc.Models
                         THD_SNDR = String.Format("{0:#,0}", THD_SNDRN * -1.0) + "/" + String.Format("{0:#,0}", THD_SNDRNO);
                         ENOB = String.Format("{0:#,0.0}", ENOBN);
                         double SFDR2and3 = (HD2N < HD3N) ? HD3N : HD2N;
-                        double SFDRN = 20.0 * Math.Log(waveGainPos / 2.0 / Math.Sqrt(2)) - SFDR2and3;
+                        double SFDRN = 20.0 * Math.Log10(waveGainPos / 2.0 / Math.Sqrt(2)) - SFDR2and3;
                         SFDR = String.Format("{0:#,0}", SFDRN);
                         Gain = TargetGain;
                     }

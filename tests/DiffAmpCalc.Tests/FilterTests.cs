@@ -33,6 +33,14 @@ namespace DiffAmpCalc.Tests
             Assert.True(physics.FilterEnabled);
             Assert.Equal(3, physics.FilterPoles);
             Assert.Equal(20, physics.Filter3dBFrequency);
+
+            // At 18 Hz the three poles take 30 * log10(1 + (36 / 20)^2) = 18.8 dB off the second
+            // harmonic.
+            physics.FilterSignalFrequency = 18;
+            var filtered = int.Parse(physics.HD2_HD3.Split('/')[0]);
+            physics.FilterEnabled = false;
+            physics.FilterSignalFrequency = 18;
+            Assert.InRange(filtered - int.Parse(physics.HD2_HD3.Split('/')[0]), 18, 20);
         }
     }
 }

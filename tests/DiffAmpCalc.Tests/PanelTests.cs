@@ -48,7 +48,7 @@ namespace DiffAmpCalc.Tests
 
             physics.DoAltNCommand = true;
             Assert.Equal("93/99", analysis.HD2_HD3);
-            Assert.Equal("137", analysis.SFDR);
+            Assert.Equal("112", analysis.SFDR);
 
             // A part without distortion figures shows "N/A" whatever the gain.
             physics.DoAltNCommand = false;
