@@ -1187,8 +1187,8 @@ namespace DiffAmpCalc.Models
                             addVocmN += OutputVOCM;
                         }
                         IsInputClipped = IsInputClipped || (addVocm > hVPinLimit || addVocmN > hVPinLimit || addVocm < lVPinLimit || addVocmN < lVPinLimit);
-                        addVocm = (addVocm > hVPinLimit) ? hVPinLimit : (addVocm < lVPinLimit) ? lVPinLimit : VinP[i];
-                        addVocmN = (addVocmN > hVPinLimit) ? hVPinLimit : (addVocmN < lVPinLimit) ? lVPinLimit : VinN[i];
+                        addVocm = (addVocm > hVPinLimit) ? hVPinLimit : (addVocm < lVPinLimit) ? lVPinLimit : addVocm;
+                        addVocmN = (addVocmN > hVPinLimit) ? hVPinLimit : (addVocmN < lVPinLimit) ? lVPinLimit : addVocmN;
 
                         VinP[i] = addVocm;
                         VinN[i] = addVocmN;

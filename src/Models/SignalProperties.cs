@@ -31,12 +31,14 @@ namespace DiffAmpCalc.Models
         /// <param name="props"></param>
         public SignalProperties (SignalProperties props)
         {
-            // The VAC array reference is shared, not copied, so changing elements through one
-            // instance changes the other. ShowVAC and ShowVDC are not copied and stay false.
-            VAC = props.VAC;
+            // The VAC array is copied, so the copy keeps these values when the source's array is
+            // filled anew.
+            VAC = props.VAC != null ? (double[])props.VAC.Clone() : null;
             VDC = props.VDC;
             MinVoltage = props.MinVoltage;
             MaxVoltage = props.MaxVoltage;
+            ShowVAC = props.ShowVAC;
+            ShowVDC = props.ShowVDC;
         }
 
         /// <summary>
@@ -48,9 +50,9 @@ namespace DiffAmpCalc.Models
         {
             bool result = true;
             
-            // VAC is compared by reference here. Element-by-element comparison is done by
-            // SignalPropertySet.Equals.
-            result = VAC == props.VAC ? result : false;
+            // Only whether VAC is present is compared here. Element-by-element comparison is done
+            // by SignalPropertySet.Equals.
+            result = (VAC == null) == (props.VAC == null) ? result : false;
             result = VDC == props.VDC ? result : false;
             result = MinVoltage == props.MinVoltage ? result : false;
             result = MaxVoltage == props.MaxVoltage ? result : false;

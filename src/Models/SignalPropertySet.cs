@@ -93,6 +93,20 @@ namespace DiffAmpCalc.Models
             PlusChannel = new SignalProperties(set.PlusChannel);
             MinusChannel = new SignalProperties(set.MinusChannel);
             DifferentialChannel = new SignalProperties(set.DifferentialChannel);
+            MaximumGraphLimit = set.MaximumGraphLimit;
+            MinimumGraphLimit = set.MinimumGraphLimit;
+            HorizontalInterval = set.HorizontalInterval;
+            HorizontalWidth = set.HorizontalWidth;
+            Vcc = set.Vcc;
+            Vee = set.Vee;
+            Vocm = set.Vocm;
+            ShowVCC = set.ShowVCC;
+            ShowVEE = set.ShowVEE;
+            ShowVOCM = set.ShowVOCM;
+            ChangeBGColor = set.ChangeBGColor;
+            GraphLabel = set.GraphLabel;
+            isInputGraph = set.isInputGraph;
+            isOutputGraph = set.isOutputGraph;
         }
         /// <summary>
         /// Performs property equality method for all class items including signal source points.
@@ -126,9 +140,14 @@ namespace DiffAmpCalc.Models
             bool max = MaximumGraphLimit.Equals(other.MaximumGraphLimit);
             bool min = MinimumGraphLimit.Equals(other.MinimumGraphLimit);
 
-            // Supply voltages, display flags, color, labels and horizontal settings are not part
-            // of equality.
-            return ret & plus & minus & diff & max & min;
+            // Supply voltages, display flags, color, labels and horizontal settings are drawn too,
+            // so they are part of equality.
+            bool graph = Vcc.Equals(other.Vcc) & Vee.Equals(other.Vee) & Vocm.Equals(other.Vocm)
+                & ShowVCC == other.ShowVCC & ShowVEE == other.ShowVEE & ShowVOCM == other.ShowVOCM
+                & ChangeBGColor == other.ChangeBGColor & GraphLabel == other.GraphLabel
+                & HorizontalInterval.Equals(other.HorizontalInterval) & HorizontalWidth == other.HorizontalWidth
+                & isInputGraph == other.isInputGraph & isOutputGraph == other.isOutputGraph;
+            return ret & plus & minus & diff & max & min & graph;
         }
         /// <summary>
         /// Check to see if array values are equal.
@@ -140,8 +159,11 @@ namespace DiffAmpCalc.Models
         {
             bool result = true;
 
-            // Only array1's length is walked. array2 must be at least as long, or indexing throws.
-            // When array2 is longer, its extra elements are ignored.
+            // Arrays of different lengths differ; otherwise each element is compared.
+            if (array1.Length != array2.Length)
+            {
+                return false;
+            }
             if(!array1.Equals(null) && !array2.Equals(null))
             {
                 for(int i = 0; i < array1.Length; i++)

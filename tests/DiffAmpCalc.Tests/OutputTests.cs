@@ -42,10 +42,32 @@ namespace DiffAmpCalc.Tests
             Assert.Equal(2 * output.PlusChannel.VAC.Max(), output.DifferentialChannel.VAC.Max(), 6);
             Assert.Equal(KnownColor.Black, output.ChangeBGColor);
 
+            // The graph keeps a copy to see what changed: it equals the set until the engine
+            // fills the waveforms anew, or a supply that the source graph draws changes.
+            var snapshot = new SignalPropertySet(output);
+            var source = new SignalPropertySet(physics.SourceSignalProperties);
+            Assert.True(output.Equals(snapshot));
+            physics.PositiveVSPP = 5.2;
+            Assert.False(output.Equals(snapshot));
+
             physics.PositiveVSPP = 12;
             Assert.True(physics.IsOutputClipped);
             Assert.Equal(KnownColor.Maroon, output.ChangeBGColor);
             Assert.Equal(KnownColor.Black, physics.SourceSignalProperties.ChangeBGColor);
+            snapshot = new SignalPropertySet(output);
+            snapshot.PlusChannel.VAC = output.PlusChannel.VAC.Take(3).ToArray();
+            Assert.False(output.Equals(snapshot));
+            Assert.True(physics.SourceSignalProperties.Equals(source = new SignalPropertySet(physics.SourceSignalProperties)));
+            physics.OutputVCC = 6;
+            Assert.False(physics.SourceSignalProperties.Equals(source));
+
+            // A type "2" part, AC coupled, rides on VOCM: only the positive input clips (at 3.4 V),
+            // so the output difference is that input less VOCM, times the gain.
+            Select("ADA4960");
+            physics.OutputVCC = 5;
+            physics.OutputVOCM = 1;
+            physics.Topology = new TopologyInfo(TopologyType.SingleEnded, CouplingType.AC, false);
+            Assert.Equal(1 + 2.4 * physics.TargetGain, output.DifferentialChannel.VAC.Max(), 2);
         }
 
         [Fact]
