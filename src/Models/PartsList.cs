@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using GalaSoft.MvvmLight;
@@ -7,8 +8,8 @@ using GalaSoft.MvvmLight;
 namespace DiffAmpCalc.Models
 {
     /// <summary>
-    /// Loads the whole parts catalogue once, in the constructor. Any failure stops the load quietly
-    /// and keeps the rows read so far.
+    /// Loads the whole parts catalogue once, in the constructor. A missing catalogue throws; a row
+    /// that does not load is skipped and the rows after it still load.
     /// </summary>
     public class PartsList : ObservableObject
     {
@@ -26,30 +27,28 @@ namespace DiffAmpCalc.Models
         private List<PartItem> _partsItemList = new List<PartItem>();
         public PartsList()
         {
-            try
+            // The data file is looked up beside the executing assembly, not in the working
+            // directory.
+            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+
+            string csvPath = Path.Combine(path, "DiffAmpCalc.csv");
+
+            // Every part gets this same image path, whether or not the file exists.
+            string filePath = Path.Combine(path, "document_icon.png");
+            // Every line, including any header line, is treated as a data row; a header that
+            // does not parse as numbers is skipped like any other row that does not load.
+            string[] lines = File.ReadAllLines(csvPath);
+            int index = 0;
+            foreach (var line in lines)
             {
-                
-                // The data file is looked up beside the executing assembly, not in the working
-                // directory.
-                string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-
-                string csvPath = Path.Combine(path, "DiffAmpCalc.csv");
-
-                // Every part gets this same image path, whether or not the file exists.
-                string filePath = Path.Combine(path, "document_icon.png");
-                // Every line, including any header line, is treated as a data row; a header that
-                // does not parse as numbers throws and ends the load.
-                string[] lines = File.ReadAllLines(csvPath);
-                int index = 0;
-                foreach (var line in lines)
+                try
                 {
                     // A plain split on commas, so a quoted field that contains a comma shifts
                     // every column after it.
                     var items = line.Split(',');
 
                     // Needs at least 28 columns (index 0 to 27). A shorter row throws an index
-                    // error, which the catch below swallows, so that row and all later rows are
-                    // dropped.
+                    // error, which the catch below swallows, so that row alone is dropped.
                     _partsItemList.Add(new PartItem()
                     {
                         PartId = items.GetValue(0).ToString(),
@@ -89,24 +88,23 @@ namespace DiffAmpCalc.Models
                     // Counts the rows added so far, so that only the first one is marked selected.
                     index++;
                 }
-            }
-            catch (Exception)
-            {
-                
+                catch (Exception)
+                {
+                }
             }
         }
 
         /// <summary>
         /// Only null or empty text gives the default. Other bad text, for example "n/a", throws a
-        /// FormatException. Parsing uses the current culture, so "1.5" may be rejected or read
-        /// differently where the decimal separator is a comma.
+        /// FormatException. The catalogue's numbers are read with the invariant culture, so "1.5"
+        /// is one and a half wherever the program runs.
         /// </summary>
         public static T SafeConvert<T>(string s, T defaultValue)
         {
             if (string.IsNullOrEmpty(s))
                 return defaultValue;
 
-            return (T)Convert.ChangeType(s, typeof(T));
+            return (T)Convert.ChangeType(s, typeof(T), CultureInfo.InvariantCulture);
         }
     }
 }

@@ -4,6 +4,7 @@ using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -2881,7 +2882,7 @@ namespace DiffAmpCalc.Models
                 }
                 else
                 {
-                    NoiseVnIn = Double.Parse(SelectedPart.NoiseV) * 2 / (temp1 + temp2);
+                    NoiseVnIn = Double.Parse(SelectedPart.NoiseV, CultureInfo.InvariantCulture) * 2 / (temp1 + temp2);
                 }
 
                 // Vocm Noise Density
@@ -2891,7 +2892,7 @@ namespace DiffAmpCalc.Models
                 }
                 else
                 {
-                    NoiseVnCm = Double.Parse(SelectedPart.NoiseVocm) * 2 * (temp1 - temp2) / (temp1 + temp2);
+                    NoiseVnCm = Double.Parse(SelectedPart.NoiseVocm, CultureInfo.InvariantCulture) * 2 * (temp1 - temp2) / (temp1 + temp2);
                 }
 
                 // Current Noise Density Non-Inverting
@@ -2901,7 +2902,7 @@ namespace DiffAmpCalc.Models
                 }
                 else
                 {
-                    NoiseInP = Double.Parse(SelectedPart.NoiseI) * 2 * RgP * (1 - temp1) / (temp1 + temp2) / 1000.0;
+                    NoiseInP = Double.Parse(SelectedPart.NoiseI, CultureInfo.InvariantCulture) * 2 * RgP * (1 - temp1) / (temp1 + temp2) / 1000.0;
                 }
 
                 // Current Noise Density Inverting
@@ -2911,7 +2912,7 @@ namespace DiffAmpCalc.Models
                 }
                 else
                 {
-                    NoiseInN = Double.Parse(SelectedPart.NoiseI) * 2 * RgN * (1 - temp1) / (temp1 + temp2) / 1000.0;
+                    NoiseInN = Double.Parse(SelectedPart.NoiseI, CultureInfo.InvariantCulture) * 2 * RgN * (1 - temp2) / (temp1 + temp2) / 1000.0;
                 }
 
                 //Resistor Noise Gain

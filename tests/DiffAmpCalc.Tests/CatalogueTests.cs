@@ -1,4 +1,8 @@
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using DiffAmpCalc.Models;
 using Xunit;
 
 namespace DiffAmpCalc.Tests
@@ -27,6 +31,30 @@ namespace DiffAmpCalc.Tests
             Assert.Equal(1, physics.ActualGain, 2);
             Assert.Equal(bandwidth, physics.Max3dBBandwidth, 1);
             Assert.True(physics.VoltageNoise > 0);
+        }
+
+        [Fact]
+        public void CatalogueReadsTheSameNumbersInAnyCultureAndSkipsOnlyARowThatDoesNotLoad()
+        {
+            var csv = Path.Combine(Path.GetDirectoryName(typeof(PartsList).Assembly.Location), "DiffAmpCalc.csv");
+            var shipped = File.ReadAllBytes(csv);
+            var lines = File.ReadAllLines(csv);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                File.WriteAllLines(csv, lines.Take(2).Concat(new[] { "AD9999,11,2.7" }).Concat(lines.Skip(2)));
+
+                var physics = Design("AD8132");
+                Assert.Equal(lines.Length, Locator.PartsList.PartsItemList.Count);
+                Assert.Equal(2.7, physics.SelectedPart.SupplyVsMin);
+                Assert.Equal(0.6, physics.CurrentNoiseMinus, 1);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                File.WriteAllBytes(csv, shipped);
+            }
         }
     }
 }
