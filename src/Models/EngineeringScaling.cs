@@ -19,7 +19,7 @@ namespace DiffAmpCalc.Models
         /// </summary>
         private static EngineeringScaling[] _engineeringScales =
         {
-            new EngineeringScaling(9,1000000000,"M"),
+            new EngineeringScaling(9,1000000000,"G"),
             new EngineeringScaling(6,1000000,"M"),
             new EngineeringScaling(3,1000,"k"),
             new EngineeringScaling(0,1,""),

@@ -1773,7 +1773,7 @@ namespace DiffAmpCalc.Models
                     {
                         RgInt = xRG3;
                         Rgx = xRF / Gain - xRG3;
-                        Gain = xRF / RgInt + Rgx;
+                        Gain = xRF / (RgInt + Rgx);
                     }
                     if (Gain == Gain2)               // Gain equal to Gain2
                     {
@@ -4088,7 +4088,7 @@ namespace DiffAmpCalc.Models
                             double vpdelta = vpBest - vp;
                             double vndelta = vpBest - vn;
                             vdelta = Math.Abs(vpdelta) >= Math.Abs(vndelta) ? Math.Abs(vpdelta) : Math.Abs(vndelta);
-                            swank = (vdelta) < .1 ? 1 : (int)(vdelta / .1);
+                            swank = (vdelta) < .1 ? 1 : Math.Min((int)(vdelta / .1), 200);
                             vpdelta /= swank;
                             vndelta /= swank;
                             n = swank < 1 ? 1 : swank > 200 ? 200 : (int)swank;

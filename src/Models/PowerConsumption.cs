@@ -219,13 +219,13 @@ namespace DiffAmpCalc.Models
                     }
                     if(linep == 0)
                     {
-                        VlnetnRMS += (vCC - VoutN[i]) * (vCC - VoutN[i]) / num;
+                        VlnetnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / num;
                     }
                     // These two branches test linep and Von at exactly zero, so they only
                     // contribute on samples that land exactly on those values.
                     if(Von == 0)
                     {
-                        VbotnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / num;
+                        VbotnRMS += (VoutN[i] - vEE) * (VoutN[i] - vEE) / num;
                     }
                     //negative/positive values
                     ILntAmp = Math.Max(ILntAmp, ILptAmp);

@@ -24,6 +24,7 @@ namespace DiffAmpCalc.Tests
             physics.PositiveSourceRes = Conversion.ConvertValue("1.2M");
             Assert.Equal(1.2e6, physics.PositiveSourceRes);
             Assert.Equal("1.2M", Conversion.AddPrefix(physics.PositiveSourceRes.ToString()));
+            Assert.Equal("G", EngineeringScaling.getPrefix(9));
 
             // Text that is neither a number nor a prefixed number is not taken.
             Assert.False(Conversion.CheckValidPrefix("12x"));
