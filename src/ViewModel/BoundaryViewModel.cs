@@ -480,7 +480,8 @@ namespace DiffAmpCalc.ViewModel
                                 this._savedCoupling = CouplingType.AC;
                             }
                         }
-                        else
+                        // A restored pre-termination coupling (ACCoupled2) is kept as it is.
+                        else if (!ACCoupled2)
                         {
                             ACCoupled = false;
                             ACCoupled2 = false;

@@ -2390,9 +2390,9 @@ namespace DiffAmpCalc.ViewModel
 							else
                             {
 								formattedText = AmbientTemperature;
-								// "#.##" drops trailing zeros, so 23.456 becomes 23.46 and 25
-								// stays 25.
-								formattedText = string.Format("{0:#.##}",Convert.ToDouble(formattedText));
+								// "0.##" drops trailing zeros, so 23.456 becomes 23.46, 25
+								// stays 25 and 0 stays 0.
+								formattedText = string.Format("{0:0.##}",Convert.ToDouble(formattedText));
                                 AmbientTemperature = "";
                                 AmbientTemperature = formattedText;
                             }

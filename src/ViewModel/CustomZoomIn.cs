@@ -52,8 +52,8 @@ namespace DiffAmpCalc.ViewModel
                         ClickX = e.MousePoint.X;
                         ClickY = e.MousePoint.Y;
 
-                        gvw.SetVoltsPerDiv(newZoom);
-                        gvw.SetGraphTicks(newZoom);
+                        gvw.SetVoltsPerDiv(gvw.ZoomLevel);
+                        gvw.SetGraphTicks(gvw.ZoomLevel);
                 }
             }
         }

@@ -33,8 +33,8 @@ namespace DiffAmpCalc.ViewModel
                 // ZoomLevel stops at 0, the lowest level.
                 gvw.ZoomLevel = newZoom < 0 ? 0 : newZoom;
                 this.ParentSurface.InvalidateElement();
-                gvw.SetVoltsPerDiv(newZoom);
-                gvw.SetGraphTicks(newZoom);
+                gvw.SetVoltsPerDiv(gvw.ZoomLevel);
+                gvw.SetGraphTicks(gvw.ZoomLevel);
 
             }
         }

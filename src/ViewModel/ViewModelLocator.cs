@@ -74,6 +74,7 @@ namespace DiffAmpCalc.ViewModel
             SimpleIoc.Default.Unregister<GraphViewModel>();
             SimpleIoc.Default.Unregister<PartsList>();
             SimpleIoc.Default.Unregister<Physics>();
+            SimpleIoc.Default.Unregister<Session>();
             SimpleIoc.Default.Unregister<ISessionService>();
         }
     }
