@@ -3080,40 +3080,50 @@ namespace DiffAmpCalc.ViewModel
         /// </summary>
         public void ProcessSessionAction(String _action, string _targetFileName, string _targetPath)
         {
-            switch (_action)
+            // A session file that cannot be read or written is reported, and the program goes on.
+            try
             {
-                case "Load":
-                    var root = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    var ext = ".json";
+                switch (_action)
+                {
+                    case "Load":
+                        var root = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                        var ext = ".json";
 
-                    // A blank or whitespace-only file name makes Load do nothing. ext is used only
-                    // in the error message.
-                    if(!_targetFileName.Trim().Equals(""))
-                    {
-                        if(_sessionService.Exists(_targetFileName, _targetPath))
+                        // A blank or whitespace-only file name makes Load do nothing. ext is used only
+                        // in the error message.
+                        if(!_targetFileName.Trim().Equals(""))
                         {
-                            PopulateAllFromSession(_sessionService.Load(_targetFileName, _targetPath));
+                            if(_sessionService.Exists(_targetFileName, _targetPath))
+                            {
+                                PopulateAllFromSession(_sessionService.Load(_targetFileName, _targetPath));
+                            }
+                            else
+                            {
+                                MessageBox.Show(String.Format("Unable to retrieve the contents of {0}{1}.\rThe file may have been renamed, or deleted manually.", _targetFileName, ext), String.Format("{0} Failed", _action), 
+                                    System.Windows.MessageBoxButton.OK, 
+                                    System.Windows.MessageBoxImage.Exclamation);
+                            }
                         }
-                        else
-                        {
-                            MessageBox.Show(String.Format("Unable to retrieve the contents of {0}{1}.\rThe file may have been renamed, or deleted manually.", _targetFileName, ext), String.Format("{0} Failed", _action), 
-                                System.Windows.MessageBoxButton.OK, 
-                                System.Windows.MessageBoxImage.Exclamation);
-                        }
-                    }
 
-                    break;
-                case "Save":
-                    _sessionService.Save(GetAllSessionData(), _targetFileName, _targetPath);
-                    break;
-                case "Delete":
-                    _sessionService.Delete(_targetFileName, _targetPath);
-                    break;
-                case "Reset to Defaults":
-                    // Resets by populating from _session.SessionList, as if that list were a
-                    // loaded file.
-                    PopulateAllFromSession(_session.SessionList);
-                    break;
+                        break;
+                    case "Save":
+                        _sessionService.Save(GetAllSessionData(), _targetFileName, _targetPath);
+                        break;
+                    case "Delete":
+                        _sessionService.Delete(_targetFileName, _targetPath);
+                        break;
+                    case "Reset to Defaults":
+                        // Resets by populating from _session.SessionList, as if that list were a
+                        // loaded file.
+                        PopulateAllFromSession(_session.SessionList);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("{0} did not complete.\r{1}", _action, ex.Message), String.Format("{0} Failed", _action),
+                    System.Windows.MessageBoxButton.OK,
+                    System.Windows.MessageBoxImage.Exclamation);
             }
 
             SessionNameListBox =  _sessionService.Enumerate("AutoSave");

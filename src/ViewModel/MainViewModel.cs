@@ -159,9 +159,10 @@ namespace DiffAmpCalc.ViewModel
         {
             if (_sessionService.Exists("AutoSave", ""))
             {
-                _canvas.PopulateAllFromSession(_sessionService.Load("AutoSave", ""));
+                // Loading through the session action reports a file that cannot be read.
+                _canvas.ProcessSessionAction("Load", "AutoSave", "");
                 // The file is deleted once it has been loaded, so one autosave is restored on only
-                // one start.
+                // one start; one that cannot be read is not tried again.
                 _sessionService.Delete("AutoSave", "");
             }
             else
@@ -222,7 +223,7 @@ namespace DiffAmpCalc.ViewModel
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                MessageBox.Show(String.Format("Load did not complete.\r{0}", ex.Message), "Load Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
         // psuedo File->Save Command
@@ -254,12 +255,14 @@ namespace DiffAmpCalc.ViewModel
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                MessageBox.Show(String.Format("Save did not complete.\r{0}", ex.Message), "Save Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
         // psuedo File->Print Command
         public void Print(Visual v)
         {
+            FrameworkElement element = null;
+            Transform transform = null;
             try
             {
                 // The session panel is hidden before printing and stays hidden afterwards.
@@ -270,14 +273,14 @@ namespace DiffAmpCalc.ViewModel
 
                 // WPF PrintDialog works. It sets the MainViewBox Region visual to fit on 
                 // one orientation and prints on a landscape printer ok
-                FrameworkElement element = (FrameworkElement)v;
+                element = (FrameworkElement)v;
                 PrintDialog printDialog = new PrintDialog();
                 bool? result = printDialog.ShowDialog();
                 if (result == true)
                 {
                     // The current transform is kept so the on-screen layout can be restored after
                     // the scaling applied for the printout.
-                    Transform transform = element.LayoutTransform;
+                    transform = element.LayoutTransform;
 
                     PrintCapabilities capabilities = printDialog.PrintQueue.GetPrintCapabilities(printDialog.PrintTicket);
 
@@ -308,7 +311,9 @@ namespace DiffAmpCalc.ViewModel
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                // A failure after the scaling puts the on-screen layout back as well.
+                if (transform != null) { element.LayoutTransform = transform; }
+                MessageBox.Show(String.Format("Print did not complete.\r{0}", ex.Message), "Print Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
         // psuedo File->Exit Command
@@ -374,10 +379,12 @@ namespace DiffAmpCalc.ViewModel
                         // 'M' (mega) distinct.
                         if (value.ToString().Substring(value.ToString().Length - 1) == AllowablePrefix[i].ToString())
                         {
-                            // A prefixed entry is accepted on its last character alone. MinValue
-                            // and MaxValue are applied only to plain numbers that TryParse
-                            // accepts.
-                            return new System.Windows.Controls.ValidationResult(true, null);
+                            // A prefixed entry is accepted when its numeric part parses, and its
+                            // value is then held to MinValue and MaxValue like a plain number.
+                            if (Conversion.CheckValidPrefix(value.ToString()))
+                            {
+                                return Validate(Conversion.ConvertValue(value.ToString()).ToString("R"), cultureInfo);
+                            }
                         }
                     }
                 }
