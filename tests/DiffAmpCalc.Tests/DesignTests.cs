@@ -107,7 +107,7 @@ namespace DiffAmpCalc.Tests
         }
 
         [Fact]
-        public void TerminatedSourceResistanceIsLoweredToWhatTheInputCanMatch()
+        public async Task TerminatedSourceResistanceIsLoweredToWhatTheInputCanMatch()
         {
             var physics = Design("AD8132");
             physics.Topology = new TopologyInfo(TopologyType.SingleEnded, CouplingType.Direct, true);
@@ -130,7 +130,8 @@ namespace DiffAmpCalc.Tests
 
             // A type "2" part's input is 5k, so a 10k source comes down to 5k and the design returns.
             Select("ADA4960");
-            Assert.True(Task.Run(() => physics.PositiveSourceRes = 10000).Wait(10000));
+            var lowered = Task.Run(() => physics.PositiveSourceRes = 10000);
+            Assert.Same(lowered, await Task.WhenAny(lowered, Task.Delay(10000)));
             Assert.Equal(5000, physics.PositiveSourceRes);
         }
     }
