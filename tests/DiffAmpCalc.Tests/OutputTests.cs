@@ -45,7 +45,6 @@ namespace DiffAmpCalc.Tests
             // The graph keeps a copy to see what changed: it equals the set until the engine
             // fills the waveforms anew, or a supply that the source graph draws changes.
             var snapshot = new SignalPropertySet(output);
-            var source = new SignalPropertySet(physics.SourceSignalProperties);
             Assert.True(output.Equals(snapshot));
             physics.PositiveVSPP = 5.2;
             Assert.False(output.Equals(snapshot));
@@ -57,7 +56,7 @@ namespace DiffAmpCalc.Tests
             snapshot = new SignalPropertySet(output);
             snapshot.PlusChannel.VAC = output.PlusChannel.VAC.Take(3).ToArray();
             Assert.False(output.Equals(snapshot));
-            Assert.True(physics.SourceSignalProperties.Equals(source = new SignalPropertySet(physics.SourceSignalProperties)));
+            var source = new SignalPropertySet(physics.SourceSignalProperties);
             physics.OutputVCC = 6;
             Assert.False(physics.SourceSignalProperties.Equals(source));
 
