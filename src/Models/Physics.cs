@@ -184,11 +184,11 @@ namespace DiffAmpCalc.Models
                 {
                     _trackingNegativeVSPP = _trackingNegativeVSPP == "" ? NegativeVSPP.ToString() : _trackingNegativeVSPP;
                     _trackingNegativeVSDC = _trackingNegativeVSDC == "" ? NegativeVSDC.ToString() : _trackingNegativeVSDC;
-                    IsVsNegativeScrollButtonVisibile = false;
+                    IsVsNegativeScrollButtonVisible = false;
                 }
                 else
                 {
-                    IsVsNegativeScrollButtonVisibile = true;
+                    IsVsNegativeScrollButtonVisible = true;
                 }
                 Recalculate("InputTracking");
                 Messenger.Default.Send(new NotificationMessage<Physics>(this, "InputTracking"));
@@ -745,21 +745,21 @@ namespace DiffAmpCalc.Models
             SourceSignalProperties.PlusChannel.ShowVAC = true;
             SourceSignalProperties.PlusChannel.ShowVDC = true;
 
-            double zrinCheck = 0;
+            double rinCheck = 0;
             if (Topology != null)
             {
                 if (Topology.Terminated)
                 {
                     try
                     {
-                        zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain);
-                        if (zrinCheck < 0)
+                        rinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain);
+                        if (rinCheck < 0)
                         {
                             // Lowers the source resistance while the check is negative and the
                             // resistance is at least 2. The field is lowered, so each step does
                             // not start a nested recalculation; this one carries the result.
                             // Exceptions from RinCheck are ignored.
-                            for (; zrinCheck < 0 && PositiveSourceRes >= 2; zrinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain))
+                            for (; rinCheck < 0 && PositiveSourceRes >= 2; rinCheck = RinCheck(MidRG, PositiveSourceRes, TargetGain))
                             {
                                 _positiveSourceRes = _positiveSourceRes - 1;
                             }
@@ -1087,15 +1087,15 @@ namespace DiffAmpCalc.Models
             // wipe it on the next CheckWarning.
             if (rinChk == 0)
             {
-                var Ri = false;
+                var alreadyListed = false;
                 for (int x = 0; x < WarningArray.Length; x++)
                 {
                     if (WarningArray[x] == WarningType.RsP)
                     {
-                        Ri = true;
+                        alreadyListed = true;
                     }
                 }
-                if (Ri == false)
+                if (alreadyListed == false)
                 {
                     Array.Resize(ref WarningCodeArray, WarningCodeArray.Length + 1);
                     WarningCodeArray[WarningCodeArray.Length - 1] = "R1";
@@ -2161,16 +2161,16 @@ namespace DiffAmpCalc.Models
                 double junctionTemp = (PowerTotal / 1000 * SelectedPart.ThetaJa) + AmbientTemperature;
                 if (junctionTemp > 150)
                 {
-                    var temphold = false;
+                    var alreadyListed = false;
                     WarningBorderPower = true;
                     for (int x = 0; x < WarningArray.Length; x++)
                     {
                         if (WarningArray[x] == WarningType.Power)
                         {
-                            temphold = true;
+                            alreadyListed = true;
                         }
                     }
-                    if (temphold == false)
+                    if (alreadyListed == false)
                     {
                         Array.Resize(ref WarningCodeArray, WarningCodeArray.Length + 1);
                         WarningCodeArray[WarningCodeArray.Length - 1] = "None";
@@ -3094,14 +3094,14 @@ namespace DiffAmpCalc.Models
             }
         }
 
-        private bool _isVsNegativeScrollButtonVisibile = false;
-        public bool IsVsNegativeScrollButtonVisibile
+        private bool _isVsNegativeScrollButtonVisible = false;
+        public bool IsVsNegativeScrollButtonVisible
         {
-            get { return _isVsNegativeScrollButtonVisibile; }
+            get { return _isVsNegativeScrollButtonVisible; }
             set
             {
-                _isVsNegativeScrollButtonVisibile = value;
-                Messenger.Default.Send(new NotificationMessage<Physics>(this, "IsVsNegativeScrollButtonVisibile"));
+                _isVsNegativeScrollButtonVisible = value;
+                Messenger.Default.Send(new NotificationMessage<Physics>(this, "IsVsNegativeScrollButtonVisible"));
             }
         }
 
@@ -3194,7 +3194,7 @@ namespace DiffAmpCalc.Models
         {
             // The decade comes from integer division, and the mantissa is 10^(fraction) rounded to
             // 2 digits, or to 1 digit for E24.
-            int exponent = Convert.ToInt32(tag / StepSize);
+            int exponent = tag / StepSize;
             double tempDbl = Math.Floor(100.0 * Math.Pow(10.0, Convert.ToDouble(tag) % Convert.ToDouble(StepSize) / Convert.ToDouble(StepSize)) + 0.5) / 100.0;
             if (StepSize == 24) { tempDbl = Math.Floor(10.0 * Math.Pow(10.0, Convert.ToDouble(tag) % Convert.ToDouble(StepSize) / Convert.ToDouble(StepSize)) + 0.5) / 10.0; }
             // These adjustments bring the computed E24 values in line with the published series.
@@ -4044,7 +4044,7 @@ namespace DiffAmpCalc.Models
             double VinMin = OutputVEE + (SelectedPart != null ? (SelectedPart.InputRangeVpVnVee) : 0);
             double vocm = OutputVOCM;
             double VStartUp = Vp[WAVEPEAK2];
-            double swank = 0;
+            double stepCount = 0;
 
             if (Topology.Coupling == CouplingType.ACPreTermination && VStartUp < VinMin)    // addition of ac clipping functionality to trigger the minimums appropriately
             {
@@ -4058,7 +4058,7 @@ namespace DiffAmpCalc.Models
                 }
             }
 
-            swank = 0;
+            stepCount = 0;
             int n = 0;
             double AmpP = PositiveVSPP;
             double AmpN = Topology.Topology == TopologyType.Differential ? NegativeVSPP : 0;
@@ -4070,8 +4070,8 @@ namespace DiffAmpCalc.Models
                     {
                         double v1 = (OutputVCC + OutputVEE - (SelectedPart != null ? (SelectedPart.OutputRangeVoutPVoutNVcc) : 0) + (SelectedPart != null ? (SelectedPart.OutputRangeVoutPVoutNVee) : 0)) / 2;
                         double vdelta = v1 - vocm;
-                        swank = (vdelta / 20) < .1 ? Math.Abs(v1 - vocm) : 20;
-                        n = swank < 1 ? 1 : swank > 20 ? 20 : (int)swank;
+                        stepCount = (vdelta / 20) < .1 ? Math.Abs(v1 - vocm) : 20;
+                        n = stepCount < 1 ? 1 : stepCount > 20 ? 20 : (int)stepCount;
                         vdelta /= n;
                         for (int loopi = 1; loopi <= n; loopi++)
                         {
@@ -4088,10 +4088,10 @@ namespace DiffAmpCalc.Models
                             double vpdelta = vpBest - vp;
                             double vndelta = vpBest - vn;
                             vdelta = Math.Abs(vpdelta) >= Math.Abs(vndelta) ? Math.Abs(vpdelta) : Math.Abs(vndelta);
-                            swank = (vdelta) < .1 ? 1 : Math.Min((int)(vdelta / .1), 200);
-                            vpdelta /= swank;
-                            vndelta /= swank;
-                            n = swank < 1 ? 1 : swank > 200 ? 200 : (int)swank;
+                            stepCount = (vdelta) < .1 ? 1 : Math.Min((int)(vdelta / .1), 200);
+                            vpdelta /= stepCount;
+                            vndelta /= stepCount;
+                            n = stepCount < 1 ? 1 : stepCount > 200 ? 200 : (int)stepCount;
                             for (int loopi = 1; loopi <= n; loopi++)
                             {
                                 await Task.Delay(1);
@@ -4127,7 +4127,7 @@ namespace DiffAmpCalc.Models
                 await Task.Delay(1);
                 Recalculate("AutoAlign");
             } while (!IsInputClipped && !IsOutputClipped && AmpP <= 1.9 * (OutputVCC - OutputVEE) && AmpN <= 1.9 * (OutputVCC - OutputVEE) && z < 200);
-            int zoot = z;     //safety value to exit
+            int risePasses = z;     //safety value to exit
 
             z = 0;
             AmpN = Topology.Topology == TopologyType.Differential ? AmpN : 0;
@@ -4143,7 +4143,7 @@ namespace DiffAmpCalc.Models
                 // This stops at the first amplitude without clipping, or when both amplitudes have
                 // fallen to 0.01.
                 if ((!IsInputClipped && !IsOutputClipped) || (AmpP <= .01 && AmpN <= .01)) break;
-            } while ((z + zoot) < 250);
+            } while ((z + risePasses) < 250);
 
             //if one pass limited error, go up a bit
             AmpN = Topology.Topology == TopologyType.Differential ? AmpN : 0;
@@ -4158,7 +4158,7 @@ namespace DiffAmpCalc.Models
                 Recalculate("AutoAlign");
                 // The loop exits once clipping or the 1.9 * supply cap is hit. At a near-zero
                 // amplitude it exits only after 300 combined passes.
-                if (!(!IsInputClipped && !IsOutputClipped && AmpP <= 1.9 * (OutputVCC - OutputVEE) && AmpN <= 1.9 * (OutputVCC - OutputVEE)) && (!(AmpP <= .01 && AmpN <= .01) || (z + zoot) >= 300)) break;
+                if (!(!IsInputClipped && !IsOutputClipped && AmpP <= 1.9 * (OutputVCC - OutputVEE) && AmpN <= 1.9 * (OutputVCC - OutputVEE)) && (!(AmpP <= .01 && AmpN <= .01) || (z + risePasses) >= 300)) break;
             }
 
             //back down a little to eliminate weird limiting
@@ -4176,7 +4176,7 @@ namespace DiffAmpCalc.Models
                 // A final 0.5 % back-off so the stored amplitude sits just inside the clipping
                 // limit.
                 if (((!IsInputClipped && !IsOutputClipped) || (AmpP < .05 && AmpN < 0))) break;
-            } while ((z + zoot < 250));
+            } while ((z + risePasses < 250));
 
             Messenger.Default.Send(new NotificationMessage<Physics>(this, "AlignDone"));
             InAutoAlign = false;
