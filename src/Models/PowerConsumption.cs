@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace DiffAmpCalc.Models
 {
@@ -139,14 +138,14 @@ namespace DiffAmpCalc.Models
                 double ILpbAmp = 0;
                 double ILntAmp = 0;
                 double ILnbAmp = 0;
-                // num is the last valid index, one less than the sample count. Index 0 is never
-                // visited, and each squared term is divided by num, so the sums are mean squares
-                // over samples 1..num. For example, 101 samples give num = 100.
-                int num = Enumerable.Count(VoutP) - 1;
-                // Vp, Vn and VoutN are indexed up to num as well, so they must be at least as long
-                // as VoutP. A shorter array throws, and the catch then returns the partly filled
-                // result.
-                for(int i = 1; i <= num; ++i)
+                // lastIndex is one less than the sample count. Index 0 is never visited, and each
+                // squared term is divided by lastIndex, so the sums are mean squares over samples
+                // 1..lastIndex. For example, 101 samples give lastIndex = 100.
+                int lastIndex = VoutP.Length - 1;
+                // Vp, Vn and VoutN are indexed up to lastIndex as well, so they must be at least as
+                // long as VoutP. A shorter array throws, and the catch then returns the partly
+                // filled result.
+                for(int i = 1; i <= lastIndex; ++i)
                 {
                     // Output swing is measured from vRef, so positive and negative halves are
                     // split around the reference voltage rather than ground.
@@ -162,29 +161,29 @@ namespace DiffAmpCalc.Models
                         // maximum below is taken over the current samples where the output was
                         // above vRef.
                         ILpkAmp = Vop / rlp;
-                        VtoppRMS += Vop * Vop / num;
+                        VtoppRMS += Vop * Vop / lastIndex;
                         // This is the voltage left across the top device while the output sits at
                         // Vop above vRef. With vCC = 5, vRef = 1 and Vop = 2, the headroom is 2 V.
-                        VtopnRMS += (vCC - Vop- vRef) * (vCC - Vop - vRef) / num;
+                        VtopnRMS += (vCC - Vop- vRef) * (vCC - Vop - vRef) / lastIndex;
                     }
                     if (Von > 0)
                     {
                         ILpkAmp = Von / rln;
-                        VtoppRMS += Von * Von / num;
-                        VtopnRMS += (vCC - Von - vRef) * (vCC - Von - vRef)/ num;
+                        VtoppRMS += Von * Von / lastIndex;
+                        VtopnRMS += (vCC - Von - vRef) * (vCC - Von - vRef)/ lastIndex;
                     }
                     //negative RMS values
                     if (Vop < 0)
                     {
                         ILnkAmp = -Vop / rlp;
-                        VbotpRMS += Vop * Vop / num;
-                        VbotnRMS += (Vop + vRef - vEE) * (Vop + vRef - vEE) / num;
+                        VbotpRMS += Vop * Vop / lastIndex;
+                        VbotnRMS += (Vop + vRef - vEE) * (Vop + vRef - vEE) / lastIndex;
                     }
                     if (Von < 0)
                     {
                         ILnkAmp = -Von / rln;
-                        VbotpRMS += Von * Von / num;
-                        VbotnRMS += (Von + vRef - vEE) * (Von + vRef - vEE) / num;
+                        VbotpRMS += Von * Von / lastIndex;
+                        VbotnRMS += (Von + vRef - vEE) * (Von + vRef - vEE) / lastIndex;
                     }
                     //current negative/positive values
                     Vtoppos = Math.Max(Vtoppos, ILpkAmp);
@@ -195,37 +194,37 @@ namespace DiffAmpCalc.Models
                         // linep is the drop from the output to the opposite input, so this is the
                         // current through the feedback resistor rF.
                         ILptAmp = linep / rF;
-                        VlnetpRMS += linep * linep / num;
-                        VlnetnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / num;
+                        VlnetpRMS += linep * linep / lastIndex;
+                        VlnetnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / lastIndex;
                     }
                     if (linen > 0)
                     {
                         ILptAmp = linen / rF;
-                        VlnetpRMS += linen * linen / num;
-                        VlnetnRMS += (vCC - VoutN[i]) * (vCC - VoutN[i]) / num;
+                        VlnetpRMS += linen * linen / lastIndex;
+                        VlnetnRMS += (vCC - VoutN[i]) * (vCC - VoutN[i]) / lastIndex;
                     }
                     //negative RMS values
                     if (linep < 0)
                     {
                         ILpbAmp = -linep / rF;
-                        VlnebpRMS += linep * linep / num;
-                        VlnebnRMS += (VoutP[i] - vEE) * (VoutP[i] - vEE) / num;
+                        VlnebpRMS += linep * linep / lastIndex;
+                        VlnebnRMS += (VoutP[i] - vEE) * (VoutP[i] - vEE) / lastIndex;
                     }
                     if (linen < 0)
                     {
                         ILpbAmp = -linen / rF;
-                        VlnebpRMS += linen * linen / num;
-                        VlnebnRMS += (VoutN[i] - vEE) * (VoutN[i] - vEE) / num;
+                        VlnebpRMS += linen * linen / lastIndex;
+                        VlnebnRMS += (VoutN[i] - vEE) * (VoutN[i] - vEE) / lastIndex;
                     }
                     if(linep == 0)
                     {
-                        VlnetnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / num;
+                        VlnetnRMS += (vCC - VoutP[i]) * (vCC - VoutP[i]) / lastIndex;
                     }
                     // These two branches test linep and Von at exactly zero, so they only
                     // contribute on samples that land exactly on those values.
                     if(Von == 0)
                     {
-                        VbotnRMS += (VoutN[i] - vEE) * (VoutN[i] - vEE) / num;
+                        VbotnRMS += (VoutN[i] - vEE) * (VoutN[i] - vEE) / lastIndex;
                     }
                     //negative/positive values
                     ILntAmp = Math.Max(ILntAmp, ILptAmp);
