@@ -410,14 +410,14 @@ namespace DiffAmpCalc.ViewModel
         /// </summary>
         private IDataSeries<double, double> PlotSineWaveGraph(double amplitude, double offset, double _interval, bool showSource)
         {
-            double PIE = Math.PI * 2;
+            double twoPi = Math.PI * 2;
             XyDataSeries<double, double> dataSeries = new XyDataSeries<double, double>();
 
             // The iterator adds .1 twice, so the step is 0.2 rad and one period of 32 points spans
             // x from 0 to about 7.9.
-            for (double i = 0; i < PIE; i = i + .1, i = i + .1)
+            for (double i = 0; i < twoPi; i = i + .1, i = i + .1)
             {
-                dataSeries.Append(i * 8 / PIE, (offset + (amplitude * Math.Sin(i)) + _interval));
+                dataSeries.Append(i * 8 / twoPi, (offset + (amplitude * Math.Sin(i)) + _interval));
             }
             if (!showSource)
             {
@@ -450,17 +450,17 @@ namespace DiffAmpCalc.ViewModel
         /// </summary>
         private IDataSeries<double, double> PlotRandomGraph(double peak)
         {
-            double PIE = Math.PI * 2;
+            double twoPi = Math.PI * 2;
             XyDataSeries<double, double> dataSeries = new XyDataSeries<double, double>();
 
             Random number = new Random();
 
-            for (double i = 0; i < PIE; i = i + .1, i = i + .1)
+            for (double i = 0; i < twoPi; i = i + .1, i = i + .1)
             {
                 // Random.Next excludes its upper bound and throws when the lower bound exceeds it,
                 // so peak must not be negative. Values land in hundredths, from -peak up to just
                 // below peak.
-                dataSeries.Append((i * 8 / PIE), (number.Next((int)(-100 * peak), (int)(100 * peak))) / 100.0);
+                dataSeries.Append((i * 8 / twoPi), (number.Next((int)(-100 * peak), (int)(100 * peak))) / 100.0);
             }
 
             return dataSeries;
