@@ -18,8 +18,7 @@ namespace DiffAmpCalc.Models
         public static double ConvertValue(string val)
         {
             double exp = 0;
-            double num = 0;
-            num = GetNumber(val);
+            double num = GetNumber(val);
             switch (GetPrefix(val))
             {
                 case "k":
@@ -200,8 +199,7 @@ namespace DiffAmpCalc.Models
         public static double GetNumber(string val)
         {
             double returnVal = 0;
-            string prefixQualifier = "";
-            prefixQualifier = GetPrefix(val);
+            string prefixQualifier = GetPrefix(val);
             if (prefixQualifier != "")
             {
                 returnVal = double.Parse(val.Split(Convert.ToChar(prefixQualifier))[0]);
