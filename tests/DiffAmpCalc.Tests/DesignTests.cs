@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DiffAmpCalc.Tests
 {
-    /// <summary>J3 to J6: typed values, the gain network, the tolerance series and the source.</summary>
+    /// <summary>Typed values, the gain network, the tolerance series and the source.</summary>
     public class DesignTests : LocatorTest
     {
         [Fact]

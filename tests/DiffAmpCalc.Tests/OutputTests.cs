@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DiffAmpCalc.Tests
 {
-    /// <summary>J7 to J10: power, waveforms, warnings and guidance, tracking, offset and align.</summary>
+    /// <summary>Power, waveforms, warnings and guidance, tracking, offset and align.</summary>
     public class OutputTests : LocatorTest
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace DiffAmpCalc.Tests
 {
-    /// <summary>J11 and J12: the noise and analysis panels.</summary>
+    /// <summary>The noise and analysis panels.</summary>
     public class PanelTests : LocatorTest
     {
         [Fact]
